@@ -41,15 +41,15 @@ public static class LocalisationPatches
         // after Ldloca_S and before the Call that follows it.
         return new CodeMatcher(instructions, gen)
             .End()
-            .MatchBack(true,
-                new CodeInstruction(OpCodes.Ldarg_0),
-                new CodeInstruction(OpCodes.Ldc_I4_M1),
-                new CodeInstruction(OpCodes.Dup),
-                new CodeInstruction(OpCodes.Stloc_0),
-                new CodeInstruction(OpCodes.Stfld),
-                new CodeInstruction(OpCodes.Ldloca_S),
-                new CodeInstruction(OpCodes.Call),
-                new CodeInstruction(OpCodes.Leave)
+            .MatchEndBackwards(
+                new CodeMatch(OpCodes.Ldarg_0),
+                new CodeMatch(OpCodes.Ldc_I4_M1),
+                new CodeMatch(OpCodes.Dup),
+                new CodeMatch(OpCodes.Stloc_0),
+                new CodeMatch(OpCodes.Stfld),
+                new CodeMatch(OpCodes.Ldloca_S),
+                new CodeMatch(OpCodes.Call),
+                CodeMatch.WithOpcodes(new() { OpCodes.Leave, OpCodes.Leave_S })
             )
             .Advance(-1)
             .Insert(

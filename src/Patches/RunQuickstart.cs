@@ -400,8 +400,8 @@ public static class RunQuickstart
                 BepinexPlugin.log.LogDebug(inst);
 
             CodeMatch[] matchList = {
-                new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(UiManager), "GetPanel", null, new System.Type[] { typeof(MainMenuPanel) })),
-                new CodeInstruction(OpCodes.Callvirt, AccessTools.Method(typeof(MainMenuPanel), "RefreshProfile")),
+                new CodeMatch(OpCodes.Call, AccessTools.Method(typeof(UiManager), "GetPanel", null, new System.Type[] { typeof(MainMenuPanel) })),
+                new CodeMatch(OpCodes.Callvirt, AccessTools.Method(typeof(MainMenuPanel), "RefreshProfile")),
             };
 
             var codeMatcher = new CodeMatcher(instructions, gen);
@@ -411,7 +411,7 @@ public static class RunQuickstart
             // such a pair exists.
             while (!foundLast)
             {
-                codeMatcher.MatchForward(false, matchList);
+                codeMatcher.MatchStartForward(matchList);
                 codeMatcher.Advance(matchList.Length);
                 foundLast = codeMatcher.Labels.Count > 0;
             }
@@ -428,10 +428,10 @@ public static class RunQuickstart
 
             // Positions on the leave+ret pair so a label can be created there, then steps back to
             // the preceding GetPanel+RefreshProfile pair and guards it with a branch to that exit.
-            codeMatcher.MatchForward(false, new CodeMatch[] { new CodeInstruction(OpCodes.Leave), new CodeInstruction(OpCodes.Ret) });
+            codeMatcher.MatchStartForward(new CodeMatch[] { CodeMatch.WithOpcodes(new() { OpCodes.Leave, OpCodes.Leave_S }), new CodeMatch(OpCodes.Ret) });
 
             codeMatcher.CreateLabel(out var leaveLabel);
-            codeMatcher.MatchBack(false, matchList);
+            codeMatcher.MatchStartBackwards(matchList);
             
             codeMatcher.Insert(
                 new CodeInstruction(OpCodes.Ldsfld, AccessTools.Field(typeof(RunQuickstart), "HookCoLeave")),
