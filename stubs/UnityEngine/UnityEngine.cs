@@ -277,7 +277,6 @@ public struct Vector2
     public static Vector2 up => new(0, 1);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static Vector2 operator *(Vector2 a, float d) => new(a.x * d, a.y * d);
-    public override string ToString() => $"({x}, {y})";
 }
 
 public struct Vector3
