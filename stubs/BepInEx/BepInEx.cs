@@ -76,7 +76,7 @@ namespace BepInEx.Logging
         public void LogWarning(object data) => Log("Warning", data);
         public void LogError(object data) => Log("Error", data);
 
-        void Log(string level, object data) => Console.Error.WriteLine($"[{level,-7}:{source}] {data}");
+        void Log(string level, object data) => Console.Error.WriteLine($"[{level}:{source}] {data}");
     }
 }
 

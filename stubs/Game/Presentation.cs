@@ -106,7 +106,7 @@ namespace LBoL.Presentation
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine($"[Error  :Game] could not abandon the run: {e}");
+                Console.Error.WriteLine($"[Error:Game] could not abandon the run: {e}");
                 UiManager.GetPanel<MainMenuPanel>().RefreshProfile();
             }
         }
