@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine's core (UnityEngine): objects, hierarchy, components and the
-// coroutine frame loop, with only what the plug-in, the example host and the tests call.
+// coroutine frame loop, with only what the plug-in, the example host and the tests call. Like
+// Unity's own API it carries no nullable annotations.
+#nullable disable
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,7 +32,7 @@ public class Object
         copy.name = source.name + "(Clone)";
         foreach (var component in map.Values.OfType<Component>().Where(c => !(c is Transform)))
         {
-            for (var type = component.GetType(); type != typeof(Component); type = type.BaseType!)
+            for (var type = component.GetType(); type != typeof(Component); type = type.BaseType)
             {
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -45,7 +47,7 @@ public class Object
         return (T)map[original];
     }
 
-    static GameObject CopyTree(GameObject source, Transform? parent, Dictionary<Object, Object> map)
+    static GameObject CopyTree(GameObject source, Transform parent, Dictionary<Object, Object> map)
     {
         var copy = new GameObject(source.name, false);
         copy.SetActive(source.activeSelf);
@@ -75,7 +77,7 @@ public class Object
 
 public struct InstantiateParameters
 {
-    public Transform? parent;
+    public Transform parent;
 }
 
 public sealed class GameObject : Object
@@ -113,9 +115,9 @@ public sealed class GameObject : Object
         return component;
     }
 
-    public T? GetComponent<T>() where T : class => components.OfType<T>().FirstOrDefault();
+    public T GetComponent<T>() where T : class => components.OfType<T>().FirstOrDefault();
 
-    public T? GetComponentInChildren<T>() where T : class => GetComponentsInChildren<T>(false).FirstOrDefault();
+    public T GetComponentInChildren<T>() where T : class => GetComponentsInChildren<T>(false).FirstOrDefault();
 
     public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class => Walk(includeInactive).SelectMany(g => g.components.OfType<T>()).ToArray();
 
@@ -132,24 +134,24 @@ public sealed class GameObject : Object
 
 public class Component : Object
 {
-    public GameObject gameObject = null!;
+    public GameObject gameObject;
     public Transform transform => gameObject.transform;
     public override string name { get => gameObject.name; set => gameObject.name = value; }
-    public T? GetComponent<T>() where T : class => gameObject.GetComponent<T>();
-    public T? GetComponentInChildren<T>() where T : class => gameObject.GetComponentInChildren<T>();
+    public T GetComponent<T>() where T : class => gameObject.GetComponent<T>();
+    public T GetComponentInChildren<T>() where T : class => gameObject.GetComponentInChildren<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive) where T : class => gameObject.GetComponentsInChildren<T>(includeInactive);
 }
 
 public class Transform : Component
 {
-    public Transform? parent;
+    public Transform parent;
     public List<Transform> children = new();
 
     public int childCount => children.Count;
 
     public Transform GetChild(int index) => children[index];
 
-    public void SetParent(Transform? newParent)
+    public void SetParent(Transform newParent)
     {
         parent?.children.Remove(this);
         parent = newParent;
@@ -157,9 +159,9 @@ public class Transform : Component
     }
 
     /// <summary>Follows an "A/B" path of child names; null when a step is missing.</summary>
-    public Transform? Find(string path)
+    public Transform Find(string path)
     {
-        Transform? t = this;
+        Transform t = this;
         foreach (var step in path.Split('/'))
             t = t?.children.FirstOrDefault(c => c.name == step);
         return t;
@@ -256,7 +258,7 @@ public class MonoBehaviour : Behaviour
 public abstract class CustomYieldInstruction : IEnumerator
 {
     public abstract bool keepWaiting { get; }
-    public object? Current => null;
+    public object Current => null;
     public bool MoveNext() => keepWaiting;
     public void Reset() { }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
@@ -135,11 +136,11 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J2_ReloadAddsTextsOfCurrentLocale()
+    public async Task J2_ReloadAddsTextsOfCurrentLocale()
     {
         Localization.CurrentLocale = Locale.Ja;
-        Localization.ReloadCommonAsync().Wait();
-        Localization.ReloadCommonAsync().Wait();
+        await Localization.ReloadCommonAsync();
+        await Localization.ReloadCommonAsync();
 
         Assert.Equal("クイックスタート", Localization.LocalizationTable["UI.QuickStartGame"]);
         Assert.Equal("コンパニオン", Find<SettingPanel>("Root/Tabs/CompanionConfig").GetComponentInChildren<LocalizedText>()!.text);
