@@ -54,11 +54,11 @@ namespace LBoL.Core
 
     public enum PlayerType { TypeA, TypeB }
     public enum GameMode { FreeMode, StoryMode }
-    public enum GameDifficulty { Easy, Normal, Hard, Lunatic }
-    public enum GameRunStatus { Running, Failure, Victory }
+    public enum GameDifficulty { Easy, Hard }
+    public enum GameRunStatus { Running, Failure }
 
     [Flags]
-    public enum PuzzleFlag { None = 0, LowMaxHp = 1, LowStageRegen = 2, StartingCurse = 4 }
+    public enum PuzzleFlag { None = 0, LowMaxHp = 1 }
 
     public class Exhibit { public string Id = ""; }
     public class UltimateSkill { public string Id = ""; }

@@ -60,7 +60,7 @@ namespace LBoL.Presentation.UI
         }
     }
 
-    public enum TooltipDirection { Up, Down }
+    public enum TooltipDirection { Down }
     public enum TooltipAlignment { Min, Center }
 
     public class SimpleTooltipSource : MonoBehaviour
