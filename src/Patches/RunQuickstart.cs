@@ -364,6 +364,19 @@ public static class RunQuickstart
         }
 
         /// <summary>
+        /// Every new run, the one a reset starts included, can be reset again after OnGameEnd.
+        /// </summary>
+        [HarmonyPatch(nameof(GameMaster.CoNewGameRun))]
+        [HarmonyPrefix]
+        private static void OnNewRun()
+        {
+            if (null != SettingPanel_Patches.ResetGameBtn)
+            {
+                SettingPanel_Patches.ResetGameBtn.interactable = true;
+            }
+        }
+
+        /// <summary>
         /// Consumes the flag so the hook fires only once per reset. Stopping coroutines comes
         /// before starting the rebuild, so the rebuild coroutine is not stopped along with the
         /// others.
@@ -640,7 +653,7 @@ public static class RunQuickstart
 
                 RunQuickstart.PostCreateButton(resetGame, "ResetGame", () => Utils.UI.ConfirmationPopup("ResetGameWarning", () => RunQuickstart.ResetGameRun(CoMidRunResetGameRun)));
 
-                // Kept so OnGameEnd can disable it once the run is over.
+                // Kept so OnGameEnd can disable it once the run is over and OnNewRun enable it again.
                 ResetGameBtn = resetGame.GetComponent<Button>();
             }
         }

@@ -325,5 +325,6 @@ public class CompanionTests : IClassFixture<PluginFixture>
         AssertWitchRun(gm.CurrentGameRun);
         Assert.Equal(4242ul, gm.CurrentGameRun!.RootSeed);
         Assert.False(UiManager.GetPanel<MainMenuPanel>().IsVisible);
+        Assert.True(Find<SettingPanel>("Root/InGameGroup/ResetGame").GetComponent<Button>()!.interactable);
     }
 }
