@@ -75,16 +75,16 @@ namespace Companion.Patches {
             var g = UnityEngine.Object.Instantiate(buttonTemplate, panelParent);
             g.name = internalName;
 
-            var child_name = g.transform.Find("ResetHint");
-            child_name.name = internalName;
-            var widget = child_name.GetComponent<CommonButtonWidget>();
+            var buttonChild = g.transform.Find("ResetHint");
+            buttonChild.name = internalName;
+            var widget = buttonChild.GetComponent<CommonButtonWidget>();
             widget.button.onClick = new Button.ButtonClickedEvent();
             widget.button.onClick.AddListener(callback);
             widget.button.interactable = interactable;
 
             // The label sits either directly under the button or inside Layout, so both paths are
             // tried.
-            var textEntry = child_name.Find("Text (TMP)") ?? child_name.Find("Layout/Text (TMP)");
+            var textEntry = buttonChild.Find("Text (TMP)") ?? buttonChild.Find("Layout/Text (TMP)");
             string nameKey = $"UI.{internalName}";
             string descriptionKey = $"UI.{tooltipKey}";
             var ttSrc = SimpleTooltipSource.CreateWithGeneralKey(g, nameKey, descriptionKey);

@@ -548,14 +548,14 @@ public static class RunQuickstart
 
         [HarmonyPatch(nameof(MainMenuPanel.RefreshProfile))]
         [HarmonyPostfix]
-        private static void PanelShow(MainMenuPanel __instance)
+        private static void PanelRefreshProfile(MainMenuPanel __instance)
         {
             var gm = Singleton<GameMaster>.Instance;
             // Reset needs a saved run and quick start needs none, so only one of the two buttons
             // is ever shown.
-            var gameCouldStart = (null != gm.GameRunSaveData);
-            ResetGameObj?.SetActive(gameCouldStart);
-            QuickStartGameObj?.SetActive(!gameCouldStart);
+            var hasSavedRun = (null != gm.GameRunSaveData);
+            ResetGameObj?.SetActive(hasSavedRun);
+            QuickStartGameObj?.SetActive(!hasSavedRun);
         }
     }
 
@@ -644,9 +644,9 @@ public static class RunQuickstart
             // inject Reset Game button
             if (null == buttonGroup.Find("ResetGame"))
             {
-                var rebootPanel = __instance.reenterStationButton.gameObject;
+                var reenterStationButton = __instance.reenterStationButton.gameObject;
 
-                var resetGame = GameObject.Instantiate(rebootPanel, buttonGroup);
+                var resetGame = GameObject.Instantiate(reenterStationButton, buttonGroup);
                 resetGame.name = "ResetGame";
                 // Fixed position within the in-game settings group.
                 resetGame.transform.SetSiblingIndex(2);
