@@ -123,7 +123,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J1_StartLoadsSavedListAndSideloaderAndTabSettingsPersist()
+    public void StartLoadsSavedListAndSideloaderAndTabSettingsPersist()
     {
         Assert.Equal(new[] { "Lantern", "Broom" }, fixture.ListAtStart);
         Assert.True(BepinexPlugin.SideloaderAvailable);
@@ -136,7 +136,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public async Task J2_ReloadAddsTextsOfCurrentLocale()
+    public async Task ReloadAddsTextsOfCurrentLocale()
     {
         Localization.CurrentLocale = Locale.Ja;
         await Localization.ReloadCommonAsync();
@@ -147,7 +147,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J3_TabIsBuiltSwallowsFirstEventAndControlsWriteSettings()
+    public void TabIsBuiltSwallowsFirstEventAndControlsWriteSettings()
     {
         Assert.Equal((6, 3), (Tab("LeftPanel").childCount, Tab("RightPanel").childCount));
         Assert.False(Find<SettingPanel>("Root/CompanionConfig").gameObject.activeSelf);
@@ -163,7 +163,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J3_PanelMissingAChildIsLeftAsItWas()
+    public void PanelMissingAChildIsLeftAsItWas()
     {
         var panel = new GameObject("SettingPanel").AttachComponent(new SettingPanel());
         panel.Layout();
@@ -175,7 +175,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J4_UnlockProfileOnConfirmOnly()
+    public void UnlockProfileOnConfirmOnly()
     {
         var unlock = Tab("RightPanel/UnlockProfile/UnlockProfile");
         Click(unlock);
@@ -195,7 +195,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J5_MuseumCheckboxesEditTheList()
+    public void MuseumCheckboxesEditTheList()
     {
         Automation.ExhibitCollectionList.Clear();
         Automation.ExhibitCollectionList.Add("Dagger");
@@ -211,7 +211,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J6_MenuShowsQuickStartOrResetRun()
+    public void MenuShowsQuickStartOrResetRun()
     {
         var menu = UiManager.GetPanel<MainMenuPanel>();
         menu.RefreshProfile();
@@ -231,7 +231,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void J7_LastRunStartsFromNewestRecord(bool autoSeed)
+    public void LastRunStartsFromNewestRecord(bool autoSeed)
     {
         gm.CurrentProfile.History.Add(new GameRecordSaveData { Player = "Hero", Us = "HeroUsA" });
         gm.CurrentProfile.History.Add(WitchRecord(autoSeed));
@@ -244,7 +244,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J7_NoHistoryOrUnknownLoadoutShowsError()
+    public void NoHistoryOrUnknownLoadoutShowsError()
     {
         Click(Find<MainMenuPanel>("ButtonGroup/QuickStartGame"));
         AssertErrorDialog();
@@ -255,7 +255,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J7_RandomDrawsSelectableAndSideloaderLoadouts()
+    public void RandomDrawsSelectableAndSideloaderLoadouts()
     {
         gm.CurrentProfile.History.Add(WitchRecord(false));
         BepinexPlugin.QuickStartBehaviour.Value = QuickStartMode.Random;
@@ -283,7 +283,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     }
 
     [Fact]
-    public void J8_MenuResetAbandonsSaveThenStartsItAgain()
+    public void MenuResetAbandonsSaveThenStartsItAgain()
     {
         Click(Find<MainMenuPanel>("ButtonGroup/ResetGame"));
         Confirm();
@@ -303,7 +303,7 @@ public class CompanionTests : IClassFixture<PluginFixture>
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void J9_MidRunResetEndsRunThenStartsReplacement(bool inBattle)
+    public void MidRunResetEndsRunThenStartsReplacement(bool inBattle)
     {
         var save = WitchSave();
         var run = GameRunController.Restore(save);
